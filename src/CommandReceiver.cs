@@ -15,7 +15,7 @@ namespace UnityEngine.Attributes
 	public partial class CommandReceiver : Component
 	{
 		#region InternalData
-
+		private Queue<Vector3> _MoveTarget;
 		#endregion
 
 		#region Data

@@ -17,6 +17,11 @@ namespace UnityEngine.Attributes
 	/// </summary>
 	public partial class KineticObject : Component
 	{
+		#region InternalData
+		private Queue<Vector3> _MoveTarget;
+		private Vector3 _PreviousPosition;
+		#endregion
+
 		#region Data
 
 		public Queue<Vector3> MoveTargets

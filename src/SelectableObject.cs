@@ -11,6 +11,12 @@ namespace UnityEngine.Attributes
 	/// </summary>
 	public partial class SelectableObject : Component
 	{
+		#region InternalData
+		// the name the selection circle's model is registered under
+		public const string RENDER_NAME = "SelectionCircle";
+		private bool _IsSelected;
+		#endregion
+
 		#region Data
 
 		/// <summary>
