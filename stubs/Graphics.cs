@@ -1,4 +1,4 @@
-// Stand-in for the host engine's renderers, which are not in this repository: nothing is loaded or drawn.
+// Stand-in for the host engine, which is not in this repository: its renderers, Transform and Renderer; nothing is loaded or drawn.
 using System.Collections.Generic;
 using MdxLib.Model;
 using Microsoft.Xna.Framework;
