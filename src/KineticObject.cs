@@ -241,26 +241,26 @@ namespace UnityEngine.Attributes
 				UnityEngine.Core.InputManager input = GameObject.GameScene.Game.InputManager;
 				// ok, we assume that the UI has correctly selected the object
 				float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
-				Vector3 mouseMovement = new Vector3( 0.0f, 0.0f, 0.0f );
+				Vector3 keyMovement = new Vector3( 0.0f, 0.0f, 0.0f );
 				// Keyboard nudging runs on top of any path movement and is clamped by the terrain
 				// step below like any other displacement.
 				if ( input.IsKeyDown( Keys.A ) )
 				{
-					mouseMovement.X += deltaTime * MoveSpeed;
+					keyMovement.X += deltaTime * MoveSpeed;
 				}
 				if ( input.IsKeyDown( Keys.D ) )
 				{
-					mouseMovement.X -= deltaTime * MoveSpeed;
+					keyMovement.X -= deltaTime * MoveSpeed;
 				}
 				if ( input.IsKeyDown( Keys.W ) )
 				{
-					mouseMovement.Z += deltaTime * MoveSpeed;
+					keyMovement.Z += deltaTime * MoveSpeed;
 				}
 				if ( input.IsKeyDown( Keys.S ) )
 				{
-					mouseMovement.Z -= deltaTime * MoveSpeed;
+					keyMovement.Z -= deltaTime * MoveSpeed;
 				}
-				transform.Position += mouseMovement;
+				transform.Position += keyMovement;
 			}
 
 			// now, transform, compute the height and normal
