@@ -241,7 +241,7 @@ namespace UnityEngine.Attributes
 				UnityEngine.Core.InputManager input = GameObject.GameScene.Game.InputManager;
 				// ok, we assume that the UI has correctly selected the object
 				float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
-				Vector3 keyMovement = new Vector3( 0.0f, 0.0f, 0.0f );
+				Vector3 keyMovement = Vector3.Zero;
 				// Keyboard nudging runs on top of any path movement and is clamped by the terrain
 				// step below like any other displacement.
 				if ( input.IsKeyDown( Keys.A ) )

@@ -66,7 +66,7 @@ namespace UnityEngine.Attributes
 			// load a MDX renderer
 			CircleRenderer = SceneManager.Instance.PaletteRendererManager.GetPaletteRenderer( EPaletteRendererType.ModelRenderer, RENDER_NAME ) as ModelRenderer;
 			// The circle follows this object's Transform at 1.5 times its scale.
-			Instance = new RendererInstance( GameObject.GetComponent<Transform>(), this.CircleRenderer, new Vector3( 0, 0, 0 ), Vector3.One * 1.5f );
+			Instance = new RendererInstance( GameObject.GetComponent<Transform>(), this.CircleRenderer, Vector3.Zero, Vector3.One * 1.5f );
 			// Linking the unit's renderer lets the circle instance be handled with the unit.
 			Instance.Renderer = GameObject.GetComponent<Renderer>();
 			Instance.IsMovable = true;
