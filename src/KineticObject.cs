@@ -7,7 +7,6 @@ using UnityEngine.Graphics;
 using UnityEngine.Components;
 using Microsoft.Xna.Framework.Input;
 using UnityEngine.Terrain;
-using MdxLib.Model;
 using UnityEngine.Core;
 
 namespace UnityEngine.Attributes
@@ -272,7 +271,6 @@ namespace UnityEngine.Attributes
 			}
 			else
 			{
-				CModel model = renderer.ModelRenderer.Model;
 				// The terrain decides how far the unit may actually go between the two positions,
 				// which replaces the distance set above.
 				actRange = terrains[0].WarCraftMapPath.Act( _PreviousPosition, transform.Position );

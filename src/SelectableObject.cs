@@ -76,8 +76,7 @@ namespace UnityEngine.Attributes
 			var player = this.CircleRenderer.Player;
 			// The clip is looked up by name, so the circle model must contain a sequence called
 			// Friendly.
-			var friend = player.FindName( "Friendly" );
-			player.SetAnimationClip( friend );
+			player.SetAnimationClip( player.FindName( "Friendly" ) );
 			player.SequencePlayer.Start( 1.0f );
 
 			// base
