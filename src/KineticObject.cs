@@ -118,7 +118,7 @@ namespace UnityEngine.Attributes
 			if ( _MoveTarget.Count > 0 )
 			{
 				// compute prober turning
-				float MaxOffset = 1.0f;
+				float SpeedFactor = 1.0f;
 				float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 				Vector3 vecDistance = _MoveTarget.Peek() - transform.Position;
 				vecDistance.Y = 0.0f;
@@ -147,18 +147,18 @@ namespace UnityEngine.Attributes
 					// Forward speed scales with the cosine of the heading error and is zero below
 					// 0.75, so the unit stands still and turns until it faces within about 41
 					// degrees of the target.
-					MaxOffset = (float)Math.Cos( RelaDirection );
-					if ( MaxOffset < 0.75 )
-						MaxOffset = 0.0f;
+					SpeedFactor = (float)Math.Cos( RelaDirection );
+					if ( SpeedFactor < 0.75 )
+						SpeedFactor = 0.0f;
 
-					if ( MaxOffset > 0 )
+					if ( SpeedFactor > 0 )
 					{
 						// When the unit is within one step, it snaps onto the waypoint so the
 						// exact-equality test below can drop it.
-						if ( Distance > this.MoveSpeed * deltaTime * MaxOffset )
+						if ( Distance > this.MoveSpeed * deltaTime * SpeedFactor )
 						{
-							actRange = this.MoveSpeed * deltaTime * MaxOffset;
-							transform.Position += vecDistance * this.MoveSpeed * deltaTime * MaxOffset;
+							actRange = this.MoveSpeed * deltaTime * SpeedFactor;
+							transform.Position += vecDistance * this.MoveSpeed * deltaTime * SpeedFactor;
 						}
 						else
 						{
