@@ -117,7 +117,7 @@ namespace UnityEngine.Attributes
 			// if we have move target
 			if ( _MoveTarget.Count > 0 )
 			{
-				// compute prober turning
+				// compute proper turning
 				float SpeedFactor = 1.0f;
 				float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 				Vector3 vecDistance = _MoveTarget.Peek() - transform.Position;
@@ -275,7 +275,7 @@ namespace UnityEngine.Attributes
 				// which replaces the distance set above.
 				actRange = terrains[0].WarCraftMapPath.Act( _PreviousPosition, transform.Position );
 
-				// act relavant displacement
+				// act relevant displacement
 				Vector3 relative = transform.Position - _PreviousPosition;
 				relative.Y = 0;
 				// The step is rebuilt along the horizontal direction with the allowed length. If
